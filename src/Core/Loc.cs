@@ -1,0 +1,648 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ctrlvc.Core;
+
+/// <summary>
+/// Very simple runtime localisation. The built-in string tables cover English
+/// plus the supported languages; the app language can be changed at runtime via
+/// <see cref="SetLanguage"/>.
+/// T(key) returns the string for the current language, with fallback to
+/// English and finally to the key itself.
+/// </summary>
+public static class Loc
+{
+    /// <summary>Raised after <see cref="SetLanguage"/> applies a new language.</summary>
+    public static event Action? LanguageChanged;
+    // Languages the UI can be switched between (code + native name).
+    public static readonly List<(string Code, string Name)> AvailableLanguages = new()
+    {
+        ("en", "English"),
+        ("es", "Español"),
+        ("de", "Deutsch"),
+        ("zh", "中文"),
+        ("fr", "Français"),
+        ("pt", "Português"),
+        ("uk", "Українська"),
+        ("ar", "العربية"),
+        ("ja", "日本語"),
+        ("ko", "한국어")
+    };
+
+    /// <summary>The currently active language code ("en", "es", "de", "zh", "fr", "pt", "uk", "ar", "ja", "ko").</summary>
+    public static string CurrentLanguage { get; private set; } = "en";
+
+    /// <summary>Sets the active language and raises <see cref="LanguageChanged"/> when it differs from the current one.</summary>
+    public static void SetLanguage(string code)
+    {
+        // The comparison is an ordinal, case-sensitive string equality. "EN" counts as different
+        // from "en", so it would be stored as the current language. Lookups would then fall back
+        // to the English table, and IsRightToLeft would be false. The code is not checked against
+        // AvailableLanguages here.
+        if (CurrentLanguage == code)
+        {
+            // Returning early when the language is unchanged means subscribers are not told to
+            // redo their work when the user re-selects the active language.
+            return;
+        }
+
+        // The value is assigned before the event is raised, so that subscribers reading the
+        // language inside their handler get the new code and not the old one.
+        CurrentLanguage = code;
+        // CurrentLanguage has already been updated by this point, so handlers see the new value in
+        // CurrentLanguage, IsRightToLeft and every T lookup they make. The event runs
+        // synchronously on the caller's thread. Any handler that rebuilds Windows Forms controls
+        // therefore needs SetLanguage to be called from the UI thread. If a handler throws, the
+        // exception reaches the caller, but the language change has already been applied. The
+        // null-conditional call means nothing happens when no one has subscribed.
+        LanguageChanged?.Invoke();
+    }
+
+    /// <summary>True when the active language reads right-to-left (Arabic).</summary>
+    public static bool IsRightToLeft => CurrentLanguage == "ar";
+
+    /// <summary>Looks up a UI string by key. Optionally formats with args.</summary>
+    public static string T(string key, params object[] args)
+    {
+        // The language is read at call time, not cached. A string fetched before a SetLanguage
+        // call keeps the old wording until the caller asks again, usually from a LanguageChanged
+        // handler.
+        string value = Resolve(key);
+        // String.Format runs only when arguments are given. A string with literal braces is
+        // therefore returned unchanged when called with no args, but would be treated as a format
+        // string if args were passed. With args, placeholders are filled in order. For example,
+        // "list.countHistory" with (12, 500) gives "History: 12/500" in English and "履歴：12/500" in
+        // Japanese. If a translation uses a placeholder index beyond the arguments supplied, such
+        // as {1} with a single argument, string.Format throws FormatException. Every language's
+        // entry for a key must therefore use the same placeholder indices as the English one.
+        // Numbers are formatted with the current thread culture, not with CurrentLanguage.
+        return args.Length == 0 ? value : string.Format(value, args);
+    }
+
+    /// <summary>
+    /// Resolution has three tiers, tried in order: the current language, then English, then the key
+    /// text itself. The result is never null.
+    /// </summary>
+    private static string Resolve(string key)
+    {
+        // Both the language table and the key must be found for the first branch to apply. A code
+        // that has no table, such as "EN" or "it", or a key missing from a translated table, drops
+        // through to English instead of failing. A missing translation therefore shows English
+        // text rather than an error.
+        if (Tables.TryGetValue(CurrentLanguage, out var table) && table.TryGetValue(key, out var v))
+        {
+            // This is the translated string for the active language.
+            return v;
+        }
+
+        // The indexer, unlike TryGetValue, throws KeyNotFoundException if there is no "en" table.
+        // The English table must always exist, and it acts as the complete reference set of keys.
+        if (Tables["en"].TryGetValue(key, out var fallback))
+        {
+            // This is the English text, used when the active language lacks the key or has no
+            // table at all.
+            return fallback;
+        }
+
+        // The final fallback returns the key itself, so Resolve never returns null or throws for
+        // an unknown key. A key missing from every table shows up in the UI as its raw dotted
+        // name, for example "tray.open". That makes it easy to spot, and callers never need a null
+        // check.
+        return key;
+    }
+
+    // Built-in tables. Keep keys in sync across languages.
+    private static readonly Dictionary<string, Dictionary<string, string>> Tables = new()
+    {
+        ["en"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "Open history",
+            ["tray.settings"] = "Settings",
+            ["tray.pause"] = "Pause",
+            ["tray.clear"] = "Clear history",
+            ["tray.exit"] = "Exit",
+            ["tray.tooltip"] = "CTRLVC — History: {0}/{1}",
+            ["tray.historyFull.text"] = "History is full. Unpin or delete an item to save the new copy.",
+            ["confirm.clearHistory"] = "Delete the entire clipboard history?",
+            ["tabs.recent"] = "Recent copies",
+            ["tabs.pinned"] = "Pinned",
+            ["tabs.postponed"] = "Postponed",
+            ["list.clearHistory"] = "Clear history",
+            ["list.countHistory"] = "History: {0}/{1}",
+            ["list.countPinned"] = "Pinned: {0}",
+            ["list.countPostponed"] = "Postponed: {0}",
+            ["list.return"] = "↩ Return",
+            ["list.showNext100"] = "Show next 100",
+            ["list.tooltip.return"] = "Return to Recent copies (and Pinned, if it was pinned)",
+            ["list.tooltip.delete"] = "Delete permanently",
+            ["list.tooltip.moveUp"] = "Move up",
+            ["list.tooltip.moveDown"] = "Move down",
+            ["list.tooltip.pin"] = "Pin",
+            ["list.tooltip.unpin"] = "Unpin",
+            ["list.tooltip.postpone"] = "Postpone for later",
+            ["settings.title"] = "Settings — CTRLVC",
+            ["settings.section.clipboard"] = "Clipboard",
+            ["settings.saveText"] = "Save text",
+            ["settings.showPinnedInRecent"] = "Show pinned items in Recent copies",
+            ["settings.section.history"] = "History",
+            ["settings.usage"] = "Used: {0} / {1}",
+            ["settings.section.general"] = "General",
+            ["settings.startWithWindows"] = "Start with Windows",
+            ["settings.showTrayIcon"] = "Show tray icon",
+            ["settings.language"] = "Language:",
+            ["settings.hotkeyCombo"] = "Quick-pick hotkey:",
+            ["settings.author"] = "Author: Alex Example",
+            ["settings.contact"] = "Contact: {0}",
+            ["settings.copyEmail"] = "Copy email",
+            ["settings.donate"] = "Donate (PayPal): {0}",
+            ["settings.copyPayPalEmail"] = "Copy PayPal email",
+            ["settings.save"] = "Save",
+            ["settings.emailCopiedNotice"] = "Email copied to clipboard.",
+            ["settings.paypalCopiedNotice"] = "PayPal email copied to clipboard.",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V (default)",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "Clipboard History",
+        },
+    ["es"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "Abrir historial",
+            ["tray.settings"] = "Configuración",
+            ["tray.pause"] = "Pausa",
+            ["tray.clear"] = "Borrar historial",
+            ["tray.exit"] = "Salir",
+            ["tray.tooltip"] = "CTRLVC — Historial: {0}/{1}",
+            ["tray.historyFull.text"] = "El historial está lleno. Desancla o elimina un elemento para guardar la nueva copia.",
+            ["confirm.clearHistory"] = "¿Eliminar todo el historial del portapapeles?",
+            ["tabs.recent"] = "Copias recientes",
+            ["tabs.pinned"] = "Anclados",
+            ["tabs.postponed"] = "Pospuestos",
+            ["list.clearHistory"] = "Borrar historial",
+            ["list.countHistory"] = "Historial: {0}/{1}",
+            ["list.countPinned"] = "Anclados: {0}",
+            ["list.countPostponed"] = "Pospuestos: {0}",
+            ["list.return"] = "↩ Restaurar",
+            ["list.showNext100"] = "Mostrar 100 más",
+            ["list.tooltip.return"] = "Restaurar a Copias recientes (y a Anclados, si estaba anclado)",
+            ["list.tooltip.delete"] = "Eliminar definitivamente",
+            ["list.tooltip.moveUp"] = "Subir",
+            ["list.tooltip.moveDown"] = "Bajar",
+            ["list.tooltip.pin"] = "Anclar",
+            ["list.tooltip.unpin"] = "Desanclar",
+            ["list.tooltip.postpone"] = "Posponer",
+            ["settings.title"] = "Configuración — CTRLVC",
+            ["settings.section.clipboard"] = "Portapapeles",
+            ["settings.saveText"] = "Guardar texto",
+            ["settings.showPinnedInRecent"] = "Mostrar anclados en Copias recientes",
+            ["settings.section.history"] = "Historial",
+            ["settings.usage"] = "Usado: {0} / {1}",
+            ["settings.section.general"] = "General",
+            ["settings.startWithWindows"] = "Iniciar con Windows",
+            ["settings.showTrayIcon"] = "Mostrar icono en la bandeja",
+            ["settings.language"] = "Idioma:",
+            ["settings.hotkeyCombo"] = "Atajo de acceso rápido:",
+            ["settings.author"] = "Autor: Alex Example",
+            ["settings.contact"] = "Contacto: {0}",
+            ["settings.copyEmail"] = "Copiar email",
+            ["settings.donate"] = "Donar (PayPal): {0}",
+            ["settings.copyPayPalEmail"] = "Copiar email de PayPal",
+            ["settings.save"] = "Guardar",
+            ["settings.emailCopiedNotice"] = "Email copiado al portapapeles.",
+            ["settings.paypalCopiedNotice"] = "Email de PayPal copiado al portapapeles.",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V (predeterminado)",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "Historial del portapapeles",
+        },
+    ["de"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "Verlauf öffnen",
+            ["tray.settings"] = "Einstellungen",
+            ["tray.pause"] = "Pause",
+            ["tray.clear"] = "Verlauf löschen",
+            ["tray.exit"] = "Beenden",
+            ["tray.tooltip"] = "CTRLVC — Verlauf: {0}/{1}",
+            ["tray.historyFull.text"] = "Der Verlauf ist voll. Lösen Sie die Anheftung eines Eintrags oder löschen Sie einen, um die neue Kopie zu speichern.",
+            ["confirm.clearHistory"] = "Den gesamten Zwischenablageverlauf löschen?",
+            ["tabs.recent"] = "Letzte Kopien",
+            ["tabs.pinned"] = "Angeheftet",
+            ["tabs.postponed"] = "Zurückgestellt",
+            ["list.clearHistory"] = "Verlauf löschen",
+            ["list.countHistory"] = "Verlauf: {0}/{1}",
+            ["list.countPinned"] = "Angeheftet: {0}",
+            ["list.countPostponed"] = "Zurückgestellt: {0}",
+            ["list.return"] = "↩ Zurückholen",
+            ["list.showNext100"] = "Nächste 100 anzeigen",
+            ["list.tooltip.return"] = "Zurück zu Letzte Kopien (und Angeheftet, falls angeheftet war)",
+            ["list.tooltip.delete"] = "Endgültig löschen",
+            ["list.tooltip.moveUp"] = "Nach oben",
+            ["list.tooltip.moveDown"] = "Nach unten",
+            ["list.tooltip.pin"] = "Anheften",
+            ["list.tooltip.unpin"] = "Lösen",
+            ["list.tooltip.postpone"] = "Zurückstellen",
+            ["settings.title"] = "Einstellungen — CTRLVC",
+            ["settings.section.clipboard"] = "Zwischenablage",
+            ["settings.saveText"] = "Text speichern",
+            ["settings.showPinnedInRecent"] = "Angeheftete in Letzte Kopien anzeigen",
+            ["settings.section.history"] = "Verlauf",
+            ["settings.usage"] = "Verwendet: {0} / {1}",
+            ["settings.section.general"] = "Allgemein",
+            ["settings.startWithWindows"] = "Mit Windows starten",
+            ["settings.showTrayIcon"] = "Symbol im Infobereich anzeigen",
+            ["settings.language"] = "Sprache:",
+            ["settings.hotkeyCombo"] = "Schnellauswahl-Tastenkombination:",
+            ["settings.author"] = "Autor: Alex Example",
+            ["settings.contact"] = "Kontakt: {0}",
+            ["settings.copyEmail"] = "E-Mail kopieren",
+            ["settings.donate"] = "Spenden (PayPal): {0}",
+            ["settings.copyPayPalEmail"] = "PayPal-E-Mail kopieren",
+            ["settings.save"] = "Speichern",
+            ["settings.emailCopiedNotice"] = "E-Mail in die Zwischenablage kopiert.",
+            ["settings.paypalCopiedNotice"] = "PayPal-E-Mail in die Zwischenablage kopiert.",
+            ["hotkey.ctrlShift"] = "Strg + Umschalt + V (Standard)",
+            ["hotkey.ctrlAlt"] = "Strg + Alt + V",
+            ["hotkey.ctrlWin"] = "Strg + Win + V",
+            ["hotkey.altShift"] = "Alt + Umschalt + V",
+            ["hotkey.shiftWin"] = "Umschalt + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Strg + Umschalt + Alt + V",
+            ["quickpick.title"] = "Zwischenablageverlauf",
+        },
+    ["zh"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "打开历史记录",
+            ["tray.settings"] = "设置",
+            ["tray.pause"] = "暂停",
+            ["tray.clear"] = "清空历史记录",
+            ["tray.exit"] = "退出",
+            ["tray.tooltip"] = "CTRLVC — 历史记录：{0}/{1}",
+            ["tray.historyFull.text"] = "历史记录已满。请取消固定或删除一项以保存新副本。",
+            ["confirm.clearHistory"] = "删除全部剪贴板历史记录？",
+            ["tabs.recent"] = "最近复制",
+            ["tabs.pinned"] = "已固定",
+            ["tabs.postponed"] = "已搁置",
+            ["list.clearHistory"] = "清空历史记录",
+            ["list.countHistory"] = "历史记录：{0}/{1}",
+            ["list.countPinned"] = "已固定：{0}",
+            ["list.countPostponed"] = "已搁置：{0}",
+            ["list.return"] = "↩ 恢复",
+            ["list.showNext100"] = "显示接下来的100条",
+            ["list.tooltip.return"] = "恢复到「最近复制」（若曾固定，也会恢复到「已固定」）",
+            ["list.tooltip.delete"] = "永久删除",
+            ["list.tooltip.moveUp"] = "上移",
+            ["list.tooltip.moveDown"] = "下移",
+            ["list.tooltip.pin"] = "固定",
+            ["list.tooltip.unpin"] = "取消固定",
+            ["list.tooltip.postpone"] = "稍后处理",
+            ["settings.title"] = "设置 — CTRLVC",
+            ["settings.section.clipboard"] = "剪贴板",
+            ["settings.saveText"] = "保存文本",
+            ["settings.showPinnedInRecent"] = "在「最近复制」中显示已固定项",
+            ["settings.section.history"] = "历史记录",
+            ["settings.usage"] = "已使用：{0} / {1}",
+            ["settings.section.general"] = "常规",
+            ["settings.startWithWindows"] = "随 Windows 启动",
+            ["settings.showTrayIcon"] = "在系统托盘显示图标",
+            ["settings.language"] = "语言：",
+            ["settings.hotkeyCombo"] = "快速选择快捷键：",
+            ["settings.author"] = "作者：Alex Example",
+            ["settings.contact"] = "联系方式：{0}",
+            ["settings.copyEmail"] = "复制邮箱",
+            ["settings.donate"] = "捐赠 (PayPal)：{0}",
+            ["settings.copyPayPalEmail"] = "复制 PayPal 邮箱",
+            ["settings.save"] = "保存",
+            ["settings.emailCopiedNotice"] = "邮箱已复制到剪贴板。",
+            ["settings.paypalCopiedNotice"] = "PayPal 邮箱已复制到剪贴板。",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V（默认）",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "剪贴板历史记录",
+        },
+    ["fr"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "Ouvrir l'historique",
+            ["tray.settings"] = "Paramètres",
+            ["tray.pause"] = "Pause",
+            ["tray.clear"] = "Effacer l'historique",
+            ["tray.exit"] = "Quitter",
+            ["tray.tooltip"] = "CTRLVC — Historique : {0}/{1}",
+            ["tray.historyFull.text"] = "L'historique est plein. Désépinglez ou supprimez un élément pour enregistrer la nouvelle copie.",
+            ["confirm.clearHistory"] = "Supprimer tout l'historique du presse-papiers ?",
+            ["tabs.recent"] = "Copies récentes",
+            ["tabs.pinned"] = "Épinglés",
+            ["tabs.postponed"] = "Reportés",
+            ["list.clearHistory"] = "Effacer l'historique",
+            ["list.countHistory"] = "Historique : {0}/{1}",
+            ["list.countPinned"] = "Épinglés : {0}",
+            ["list.countPostponed"] = "Reportés : {0}",
+            ["list.return"] = "↩ Restaurer",
+            ["list.showNext100"] = "Afficher les 100 suivants",
+            ["list.tooltip.return"] = "Restaurer dans Copies récentes (et Épinglés, si épinglé)",
+            ["list.tooltip.delete"] = "Supprimer définitivement",
+            ["list.tooltip.moveUp"] = "Monter",
+            ["list.tooltip.moveDown"] = "Descendre",
+            ["list.tooltip.pin"] = "Épingler",
+            ["list.tooltip.unpin"] = "Désépingler",
+            ["list.tooltip.postpone"] = "Reporter",
+            ["settings.title"] = "Paramètres — CTRLVC",
+            ["settings.section.clipboard"] = "Presse-papiers",
+            ["settings.saveText"] = "Enregistrer le texte",
+            ["settings.showPinnedInRecent"] = "Afficher les épinglés dans Copies récentes",
+            ["settings.section.history"] = "Historique",
+            ["settings.usage"] = "Utilisé : {0} / {1}",
+            ["settings.section.general"] = "Général",
+            ["settings.startWithWindows"] = "Démarrer avec Windows",
+            ["settings.showTrayIcon"] = "Afficher l'icône dans la barre d'état",
+            ["settings.language"] = "Langue :",
+            ["settings.hotkeyCombo"] = "Raccourci de sélection rapide :",
+            ["settings.author"] = "Auteur : Alex Example",
+            ["settings.contact"] = "Contact : {0}",
+            ["settings.copyEmail"] = "Copier l'email",
+            ["settings.donate"] = "Faire un don (PayPal) : {0}",
+            ["settings.copyPayPalEmail"] = "Copier l'email PayPal",
+            ["settings.save"] = "Enregistrer",
+            ["settings.emailCopiedNotice"] = "Email copié dans le presse-papiers.",
+            ["settings.paypalCopiedNotice"] = "Email PayPal copié dans le presse-papiers.",
+            ["hotkey.ctrlShift"] = "Ctrl + Maj + V (par défaut)",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Maj + V",
+            ["hotkey.shiftWin"] = "Maj + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Maj + Alt + V",
+            ["quickpick.title"] = "Historique du presse-papiers",
+        },
+    ["pt"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "Abrir histórico",
+            ["tray.settings"] = "Configurações",
+            ["tray.pause"] = "Pausar",
+            ["tray.clear"] = "Limpar histórico",
+            ["tray.exit"] = "Sair",
+            ["tray.tooltip"] = "CTRLVC — Histórico: {0}/{1}",
+            ["tray.historyFull.text"] = "O histórico está cheio. Desafixe ou exclua um item para salvar a nova cópia.",
+            ["confirm.clearHistory"] = "Excluir todo o histórico da área de transferência?",
+            ["tabs.recent"] = "Cópias recentes",
+            ["tabs.pinned"] = "Fixados",
+            ["tabs.postponed"] = "Adiados",
+            ["list.clearHistory"] = "Limpar histórico",
+            ["list.countHistory"] = "Histórico: {0}/{1}",
+            ["list.countPinned"] = "Fixados: {0}",
+            ["list.countPostponed"] = "Adiados: {0}",
+            ["list.return"] = "↩ Restaurar",
+            ["list.showNext100"] = "Mostrar mais 100",
+            ["list.tooltip.return"] = "Restaurar para Cópias recentes (e Fixados, se estava fixado)",
+            ["list.tooltip.delete"] = "Excluir permanentemente",
+            ["list.tooltip.moveUp"] = "Mover para cima",
+            ["list.tooltip.moveDown"] = "Mover para baixo",
+            ["list.tooltip.pin"] = "Fixar",
+            ["list.tooltip.unpin"] = "Desafixar",
+            ["list.tooltip.postpone"] = "Adiar",
+            ["settings.title"] = "Configurações — CTRLVC",
+            ["settings.section.clipboard"] = "Área de transferência",
+            ["settings.saveText"] = "Salvar texto",
+            ["settings.showPinnedInRecent"] = "Mostrar fixados em Cópias recentes",
+            ["settings.section.history"] = "Histórico",
+            ["settings.usage"] = "Usado: {0} / {1}",
+            ["settings.section.general"] = "Geral",
+            ["settings.startWithWindows"] = "Iniciar com o Windows",
+            ["settings.showTrayIcon"] = "Mostrar ícone na bandeja",
+            ["settings.language"] = "Idioma:",
+            ["settings.hotkeyCombo"] = "Atalho de seleção rápida:",
+            ["settings.author"] = "Autor: Alex Example",
+            ["settings.contact"] = "Contato: {0}",
+            ["settings.copyEmail"] = "Copiar email",
+            ["settings.donate"] = "Doar (PayPal): {0}",
+            ["settings.copyPayPalEmail"] = "Copiar email do PayPal",
+            ["settings.save"] = "Salvar",
+            ["settings.emailCopiedNotice"] = "Email copiado para a área de transferência.",
+            ["settings.paypalCopiedNotice"] = "Email do PayPal copiado para a área de transferência.",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V (padrão)",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "Histórico da área de transferência",
+        },
+    ["uk"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "Відкрити історію",
+            ["tray.settings"] = "Налаштування",
+            ["tray.pause"] = "Пауза",
+            ["tray.clear"] = "Очистити історію",
+            ["tray.exit"] = "Вихід",
+            ["tray.tooltip"] = "CTRLVC — Історія: {0}/{1}",
+            ["tray.historyFull.text"] = "Історія заповнена. Відкріпіть або видаліть один з елементів, щоб зберегти нову копію.",
+            ["confirm.clearHistory"] = "Видалити всю історію буфера обміну?",
+            ["tabs.recent"] = "Останні копіювання",
+            ["tabs.pinned"] = "Закріплене",
+            ["tabs.postponed"] = "Відкладене",
+            ["list.clearHistory"] = "Очистити історію",
+            ["list.countHistory"] = "Історія: {0}/{1}",
+            ["list.countPinned"] = "Закріплено: {0}",
+            ["list.countPostponed"] = "Відкладено: {0}",
+            ["list.return"] = "↩ Повернути",
+            ["list.showNext100"] = "Показати наступні 100",
+            ["list.tooltip.return"] = "Повернути в «Останні копіювання» (і в «Закріплене», якщо було закріплено)",
+            ["list.tooltip.delete"] = "Видалити назавжди",
+            ["list.tooltip.moveUp"] = "Перемістити вище",
+            ["list.tooltip.moveDown"] = "Перемістити нижче",
+            ["list.tooltip.pin"] = "Закріпити",
+            ["list.tooltip.unpin"] = "Відкріпити",
+            ["list.tooltip.postpone"] = "Відкласти на потім",
+            ["settings.title"] = "Налаштування — CTRLVC",
+            ["settings.section.clipboard"] = "Буфер обміну",
+            ["settings.saveText"] = "Зберігати текст",
+            ["settings.showPinnedInRecent"] = "Показувати закріплене в «Останніх копіюваннях»",
+            ["settings.section.history"] = "Історія",
+            ["settings.usage"] = "Використано: {0} / {1}",
+            ["settings.section.general"] = "Загальне",
+            ["settings.startWithWindows"] = "Запускати разом із Windows",
+            ["settings.showTrayIcon"] = "Показувати значок у треї",
+            ["settings.language"] = "Мова:",
+            ["settings.hotkeyCombo"] = "Комбінація швидкого виклику:",
+            ["settings.author"] = "Автор: Alex Example",
+            ["settings.contact"] = "Зв'язок: {0}",
+            ["settings.copyEmail"] = "Копіювати email",
+            ["settings.donate"] = "Донат (PayPal): {0}",
+            ["settings.copyPayPalEmail"] = "Копіювати PayPal email",
+            ["settings.save"] = "Зберегти",
+            ["settings.emailCopiedNotice"] = "Email скопійовано в буфер обміну.",
+            ["settings.paypalCopiedNotice"] = "PayPal email скопійовано в буфер обміну.",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V (за замовчуванням)",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "Історія буфера обміну",
+        },
+    ["ar"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "فتح السجل",
+            ["tray.settings"] = "الإعدادات",
+            ["tray.pause"] = "إيقاف مؤقت",
+            ["tray.clear"] = "مسح السجل",
+            ["tray.exit"] = "خروج",
+            ["tray.tooltip"] = "CTRLVC — السجل: {0}/{1}",
+            ["tray.historyFull.text"] = "السجل ممتلئ. قم بإلغاء تثبيت أو حذف عنصر لحفظ النسخة الجديدة.",
+            ["confirm.clearHistory"] = "هل تريد حذف كامل سجل الحافظة؟",
+            ["tabs.recent"] = "النسخ الأخيرة",
+            ["tabs.pinned"] = "المثبّتة",
+            ["tabs.postponed"] = "المؤجّلة",
+            ["list.clearHistory"] = "مسح السجل",
+            ["list.countHistory"] = "السجل: {0}/{1}",
+            ["list.countPinned"] = "المثبّتة: {0}",
+            ["list.countPostponed"] = "المؤجّلة: {0}",
+            ["list.return"] = "↩ استعادة",
+            ["list.showNext100"] = "عرض 100 التالية",
+            ["list.tooltip.return"] = "استعادة إلى النسخ الأخيرة (وإلى المثبّتة إذا كانت مثبّتة)",
+            ["list.tooltip.delete"] = "حذف نهائي",
+            ["list.tooltip.moveUp"] = "تحريك لأعلى",
+            ["list.tooltip.moveDown"] = "تحريك لأسفل",
+            ["list.tooltip.pin"] = "تثبيت",
+            ["list.tooltip.unpin"] = "إلغاء التثبيت",
+            ["list.tooltip.postpone"] = "تأجيل",
+            ["settings.title"] = "الإعدادات — CTRLVC",
+            ["settings.section.clipboard"] = "الحافظة",
+            ["settings.saveText"] = "حفظ النص",
+            ["settings.showPinnedInRecent"] = "إظهار العناصر المثبّتة في النسخ الأخيرة",
+            ["settings.section.history"] = "السجل",
+            ["settings.usage"] = "المستخدم: {0} / {1}",
+            ["settings.section.general"] = "عام",
+            ["settings.startWithWindows"] = "التشغيل مع بدء ويندوز",
+            ["settings.showTrayIcon"] = "إظهار الأيقونة في شريط النظام",
+            ["settings.language"] = "اللغة:",
+            ["settings.hotkeyCombo"] = "اختصار الاختيار السريع:",
+            ["settings.author"] = "المطوّر: Alex Example",
+            ["settings.contact"] = "للتواصل: {0}",
+            ["settings.copyEmail"] = "نسخ البريد الإلكتروني",
+            ["settings.donate"] = "تبرع (PayPal): {0}",
+            ["settings.copyPayPalEmail"] = "نسخ بريد PayPal",
+            ["settings.save"] = "حفظ",
+            ["settings.emailCopiedNotice"] = "تم نسخ البريد الإلكتروني إلى الحافظة.",
+            ["settings.paypalCopiedNotice"] = "تم نسخ بريد PayPal إلى الحافظة.",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V (افتراضي)",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "سجل الحافظة",
+        },
+    ["ja"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "履歴を開く",
+            ["tray.settings"] = "設定",
+            ["tray.pause"] = "一時停止",
+            ["tray.clear"] = "履歴を消去",
+            ["tray.exit"] = "終了",
+            ["tray.tooltip"] = "CTRLVC — 履歴：{0}/{1}",
+            ["tray.historyFull.text"] = "履歴が満杯です。新しいコピーを保存するには、項目のピン留めを解除するか削除してください。",
+            ["confirm.clearHistory"] = "クリップボード履歴をすべて削除しますか？",
+            ["tabs.recent"] = "最近のコピー",
+            ["tabs.pinned"] = "ピン留め",
+            ["tabs.postponed"] = "保留中",
+            ["list.clearHistory"] = "履歴を消去",
+            ["list.countHistory"] = "履歴：{0}/{1}",
+            ["list.countPinned"] = "ピン留め：{0}",
+            ["list.countPostponed"] = "保留中：{0}",
+            ["list.return"] = "↩ 戻す",
+            ["list.showNext100"] = "次の100件を表示",
+            ["list.tooltip.return"] = "「最近のコピー」に戻す（ピン留めされていた場合は「ピン留め」にも）",
+            ["list.tooltip.delete"] = "完全に削除",
+            ["list.tooltip.moveUp"] = "上に移動",
+            ["list.tooltip.moveDown"] = "下に移動",
+            ["list.tooltip.pin"] = "ピン留め",
+            ["list.tooltip.unpin"] = "ピン留め解除",
+            ["list.tooltip.postpone"] = "後で処理する",
+            ["settings.title"] = "設定 — CTRLVC",
+            ["settings.section.clipboard"] = "クリップボード",
+            ["settings.saveText"] = "テキストを保存",
+            ["settings.showPinnedInRecent"] = "「最近のコピー」にピン留め項目を表示",
+            ["settings.section.history"] = "履歴",
+            ["settings.usage"] = "使用中：{0} / {1}",
+            ["settings.section.general"] = "全般",
+            ["settings.startWithWindows"] = "Windows起動時に開始",
+            ["settings.showTrayIcon"] = "タスクトレイにアイコンを表示",
+            ["settings.language"] = "言語：",
+            ["settings.hotkeyCombo"] = "クイック選択のショートカット：",
+            ["settings.author"] = "作者：Alex Example",
+            ["settings.contact"] = "連絡先：{0}",
+            ["settings.copyEmail"] = "メールをコピー",
+            ["settings.donate"] = "寄付 (PayPal)：{0}",
+            ["settings.copyPayPalEmail"] = "PayPalメールをコピー",
+            ["settings.save"] = "保存",
+            ["settings.emailCopiedNotice"] = "メールをクリップボードにコピーしました。",
+            ["settings.paypalCopiedNotice"] = "PayPalメールをクリップボードにコピーしました。",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V（既定）",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "クリップボード履歴",
+        },
+    ["ko"] = new Dictionary<string, string>
+        {
+            ["tray.open"] = "기록 열기",
+            ["tray.settings"] = "설정",
+            ["tray.pause"] = "일시 중지",
+            ["tray.clear"] = "기록 지우기",
+            ["tray.exit"] = "종료",
+            ["tray.tooltip"] = "CTRLVC — 기록: {0}/{1}",
+            ["tray.historyFull.text"] = "기록이 가득 찼습니다. 새 복사본을 저장하려면 항목의 고정을 해제하거나 삭제하세요.",
+            ["confirm.clearHistory"] = "클립보드 기록을 모두 삭제하시겠습니까?",
+            ["tabs.recent"] = "최근 복사",
+            ["tabs.pinned"] = "고정됨",
+            ["tabs.postponed"] = "보류됨",
+            ["list.clearHistory"] = "기록 지우기",
+            ["list.countHistory"] = "기록: {0}/{1}",
+            ["list.countPinned"] = "고정됨: {0}",
+            ["list.countPostponed"] = "보류됨: {0}",
+            ["list.return"] = "↩ 복원",
+            ["list.showNext100"] = "다음 100개 표시",
+            ["list.tooltip.return"] = "「최근 복사」로 복원 (고정되어 있었다면 「고정됨」에도)",
+            ["list.tooltip.delete"] = "영구 삭제",
+            ["list.tooltip.moveUp"] = "위로 이동",
+            ["list.tooltip.moveDown"] = "아래로 이동",
+            ["list.tooltip.pin"] = "고정",
+            ["list.tooltip.unpin"] = "고정 해제",
+            ["list.tooltip.postpone"] = "나중으로 미루기",
+            ["settings.title"] = "설정 — CTRLVC",
+            ["settings.section.clipboard"] = "클립보드",
+            ["settings.saveText"] = "텍스트 저장",
+            ["settings.showPinnedInRecent"] = "「최근 복사」에 고정된 항목 표시",
+            ["settings.section.history"] = "기록",
+            ["settings.usage"] = "사용됨: {0} / {1}",
+            ["settings.section.general"] = "일반",
+            ["settings.startWithWindows"] = "Windows와 함께 시작",
+            ["settings.showTrayIcon"] = "시스템 트레이 아이콘 표시",
+            ["settings.language"] = "언어:",
+            ["settings.hotkeyCombo"] = "빠른 선택 단축키:",
+            ["settings.author"] = "제작자: Alex Example",
+            ["settings.contact"] = "연락처: {0}",
+            ["settings.copyEmail"] = "이메일 복사",
+            ["settings.donate"] = "후원 (PayPal): {0}",
+            ["settings.copyPayPalEmail"] = "PayPal 이메일 복사",
+            ["settings.save"] = "저장",
+            ["settings.emailCopiedNotice"] = "이메일이 클립보드에 복사되었습니다.",
+            ["settings.paypalCopiedNotice"] = "PayPal 이메일이 클립보드에 복사되었습니다.",
+            ["hotkey.ctrlShift"] = "Ctrl + Shift + V (기본값)",
+            ["hotkey.ctrlAlt"] = "Ctrl + Alt + V",
+            ["hotkey.ctrlWin"] = "Ctrl + Win + V",
+            ["hotkey.altShift"] = "Alt + Shift + V",
+            ["hotkey.shiftWin"] = "Shift + Win + V",
+            ["hotkey.ctrlShiftAlt"] = "Ctrl + Shift + Alt + V",
+            ["quickpick.title"] = "클립보드 기록",
+        },
+    };
+}
