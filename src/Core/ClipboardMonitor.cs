@@ -96,9 +96,9 @@ public sealed class ClipboardMonitor : IDisposable
         public void Dispose()
         {
             // The listener must be removed while the handle is still valid, which is why this
-            // comes before DestroyHandle.
+            // comes before ReleaseHandle. As in HotkeyManager, the window is released, not destroyed.
             NativeMethods.RemoveClipboardFormatListener(Handle);
-            DestroyHandle();
+            ReleaseHandle();
         }
     }
 }

@@ -71,6 +71,10 @@ public sealed class HotkeyManager : IDisposable
             base.WndProc(ref m);
         }
 
-        public void Dispose() => DestroyHandle();
+        /// <summary>
+        /// The window is released, not destroyed: Mono's X11 driver throws on destroying a window
+        /// that belongs to no control. Dispose runs at exit, and the window ends with the program.
+        /// </summary>
+        public void Dispose() => ReleaseHandle();
     }
 }

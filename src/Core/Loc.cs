@@ -15,7 +15,7 @@ public static class Loc
     /// <summary>Raised after <see cref="SetLanguage"/> applies a new language.</summary>
     public static event Action? LanguageChanged;
     // Languages the UI can be switched between (code + native name).
-    public static readonly List<(string Code, string Name)> AvailableLanguages = new()
+    public static readonly List<(string Tag, string Name)> AvailableLanguages = new()
     {
         ("en", "English"),
         ("es", "Español"),
