@@ -13,6 +13,8 @@
 #include <pthread.h>
 #include <stdint.h>
 
+#define WM_ACTIVATE 0x0006
+#define WA_ACTIVE 1
 #define WM_HOTKEY 0x0312
 #define WM_CLIPBOARDUPDATE 0x031D
 #define MOD_ALT 0x1
@@ -253,10 +255,13 @@ int SetForegroundWindow(void *hwnd)
         return 0;
     pthread_mutex_lock(&lock);
     trap_errors();
-    /* PointerRoot and None are focus modes, not windows: they take the focus but can't be raised. */
-    if ((Window)hwnd > PointerRoot)
-        XRaiseWindow(dpy, (Window)hwnd);
     XSetInputFocus(dpy, (Window)hwnd, RevertToParent, CurrentTime);
+    /* PointerRoot and None are focus modes, not windows. A window is raised and, as Windows does,
+       sent WM_ACTIVATE, on which a WinForms form gives the focus back to its active control. */
+    if ((Window)hwnd > PointerRoot) {
+        XRaiseWindow(dpy, (Window)hwnd);
+        post((Window)hwnd, WM_ACTIVATE, WA_ACTIVE);
+    }
     int failed = untrap_errors() != Success;
     pthread_mutex_unlock(&lock);
     return !failed;

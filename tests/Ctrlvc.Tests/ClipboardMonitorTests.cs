@@ -32,7 +32,7 @@ public sealed class ClipboardMonitorTests
         }
         finally
         {
-            Ui.Exit(context);
+            Ui.Close(context);
         }
     }
 

@@ -32,22 +32,32 @@ public sealed class TrayApplicationContextTests
         }
         finally
         {
-            Ui.Exit(context);
+            Ui.Close(context);
         }
     }
 
     [Fact]
-    public void Exit_hides_the_icon_and_releases_the_hotkey_and_the_clipboard_listener()
+    public void Clear_history_from_the_tray_menu_clears_only_once_confirmed()
     {
-        var context = new TrayApplicationContext(Ui.NewDataFolder());
-        var history = Ui.Part<ClipboardHistoryManager>(context, "_history");
-        Ui.Exit(context);
+        var dir = Ui.NewDataFolder();
+        var context = new TrayApplicationContext(dir);
+        try
+        {
+            var history = Ui.Part<ClipboardHistoryManager>(context, "_history");
+            history.AddText("kept until confirmed");
 
-        Assert.False(Ui.Part<NotifyIcon>(context, "_trayIcon").Visible);
-        using var hotkeys = new HotkeyManager(HotkeyOptions.CtrlShift.Modifiers);
-        Assert.True(Ui.Part<bool>(hotkeys, "_registered"));
-        Ui.CopyElsewhere("after exit");
-        Ui.Pump(500);
-        Assert.Equal(0, history.Count);
+            Ui.AnswerNextMessageBox(ok: false);
+            Ui.MenuItem(context, "Clear history").PerformClick();
+            Assert.Equal(1, history.Count);
+
+            Ui.AnswerNextMessageBox(ok: true);
+            Ui.MenuItem(context, "Clear history").PerformClick();
+            Assert.Equal(0, history.Count);
+            Assert.Equal("", File.ReadAllText(Path.Combine(dir, "history.txt")));
+        }
+        finally
+        {
+            Ui.Close(context);
+        }
     }
 }

@@ -7,6 +7,7 @@ using Xunit;
 
 // The tests share the X display, the clipboard, the hotkeys and Loc's language: one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Ctrlvc.Tests.ExitTestsLast", "Ctrlvc.Tests")]
 
 namespace Ctrlvc.Tests;
 
@@ -45,11 +46,33 @@ internal static class Ui
     public static ToolStripItem MenuItem(TrayApplicationContext context, string text) =>
         Part<NotifyIcon>(context, "_trayIcon").ContextMenuStrip!.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
 
-    /// <summary>Leaves through the tray menu's Exit, which releases the hotkey and the listener.</summary>
-    public static void Exit(TrayApplicationContext context)
+    /// <summary>
+    /// Releases what the tray menu's Exit releases, short of Application.Exit, which closes every
+    /// form of the process: only the exit test, which runs last, calls it.
+    /// </summary>
+    public static void Close(TrayApplicationContext context)
     {
         Loc.SetLanguage("en");
-        MenuItem(context, "Exit").PerformClick();
+        Part<HotkeyManager>(context, "_hotkeys").Dispose();
+        Part<ClipboardMonitor>(context, "_monitor").Dispose();
+        Part<NotifyIcon>(context, "_trayIcon").Dispose();
+    }
+
+    /// <summary>
+    /// Answers the next message box from a timer of this thread, which ticks inside the box's own
+    /// modal loop.
+    /// </summary>
+    public static void AnswerNextMessageBox(bool ok)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (_, _) =>
+        {
+            var box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+            if (box is null) return;
+            timer.Dispose();
+            (ok ? box.AcceptButton : box.CancelButton)!.PerformClick();
+        };
+        timer.Start();
     }
 
     /// <summary>Runs an X tool (xsel, xdotool) to its end, with the text on its standard input.</summary>
