@@ -243,9 +243,14 @@ void *GetForegroundWindow(void)
 {
     if (!connected())
         return NULL;
-    Window focus;
-    int revert;
+    Window focus, root_return, child = None;
+    int revert, x, y;
+    unsigned int mask;
     XGetInputFocus(dpy, &focus, &revert);
+    /* Without a window manager the focus follows the pointer (PointerRoot): the window in front
+       is then the top-level window under the pointer. */
+    if (focus == PointerRoot && XQueryPointer(dpy, root, &root_return, &child, &x, &y, &x, &y, &mask) && child != None)
+        focus = child;
     return (void *)focus;
 }
 

@@ -67,4 +67,27 @@ public sealed class MainFormTests
             Ui.Close(context);
         }
     }
+
+    [Fact]
+    public void Recent_copies_show_a_hundred_at_a_time_and_the_next_hundred_on_request()
+    {
+        var context = new TrayApplicationContext(Ui.NewDataFolder());
+        try
+        {
+            var history = Ui.Part<ClipboardHistoryManager>(context, "_history");
+            for (var i = 0; i < 101; i++) history.AddText("text " + i);
+            Ui.MenuItem(context, "Open history").PerformClick();
+            var tabs = Ui.Part<TabControl>(Ui.Part<MainForm>(context, "_mainForm"), "_tabs");
+            Control List() => tabs.SelectedTab.Controls[0];
+
+            Assert.Equal(100, List().Controls.OfType<FlowLayoutPanel>().Count());
+            List().Controls.OfType<Button>().Single(b => b.Text == "Show next 100").PerformClick();
+            Assert.True(Ui.PumpUntil(() => List().Controls.OfType<FlowLayoutPanel>().Count() == 101));
+            Assert.Empty(List().Controls.OfType<Button>());
+        }
+        finally
+        {
+            Ui.Close(context);
+        }
+    }
 }
