@@ -124,13 +124,6 @@ static KeyCode keycode_of(unsigned int vk)
     return XKeysymToKeycode(dpy, sym);
 }
 
-static void remove_window(Window *list, int *count, Window hwnd)
-{
-    for (int i = 0; i < *count; i++)
-        if (list[i] == hwnd)
-            list[i--] = list[--*count];
-}
-
 uint32_t GetClipboardSequenceNumber(void)
 {
     connected();
@@ -154,7 +147,9 @@ int RemoveClipboardFormatListener(void *hwnd)
     if (!connected())
         return 0;
     pthread_mutex_lock(&lock);
-    remove_window(listeners, &listener_count, (Window)hwnd);
+    for (int i = 0; i < listener_count; i++)
+        if (listeners[i] == (Window)hwnd)
+            listeners[i--] = listeners[--listener_count];
     pthread_mutex_unlock(&lock);
     return 1;
 }
@@ -168,8 +163,8 @@ static int on_error(Display *display, XErrorEvent *error)
     return 0;
 }
 
-/* Called under the lock, around requests that may fail, as a refused grab (BadAccess) or a focus
-   on a window that is gone. Returns the error, or Success. */
+/* Called under the lock around requests that may fail, such as a grab that another client holds
+   (BadAccess) or the focus on a window that is gone; untrap_errors returns the error, or Success. */
 static void trap_errors(void)
 {
     XSync(dpy, False);

@@ -108,7 +108,7 @@ public sealed class MainForm : Form
         _tabs.TabPages[2].Text = Loc.T("tabs.postponed");
         _clearButton.Text = Loc.T("list.clearHistory");
         _settingsButton.Text = Loc.T("tray.settings");
-        RefreshList();
+        if (Visible) RefreshList();
     }
 
     /// <summary>Rebuilds the rows of the selected tab and the counts.</summary>

@@ -39,4 +39,25 @@ public sealed class QuickPickFormTests
             Ui.Close(context);
         }
     }
+
+    [Fact]
+    public void With_an_empty_history_Enter_picks_nothing_and_Escape_hides_the_picker()
+    {
+        var context = new TrayApplicationContext(Ui.NewDataFolder());
+        try
+        {
+            var quickPick = Ui.Part<QuickPickForm>(context, "_quickPickForm");
+            quickPick.ShowNearCursor(IntPtr.Zero);
+            Assert.True(Ui.PumpUntil(() => quickPick.Visible));
+            Ui.Run("xdotool", "key Return");
+            Ui.Pump(300);
+            Assert.True(quickPick.Visible);
+            Ui.Run("xdotool", "key Escape");
+            Assert.True(Ui.PumpUntil(() => !quickPick.Visible));
+        }
+        finally
+        {
+            Ui.Close(context);
+        }
+    }
 }
