@@ -115,11 +115,15 @@ public sealed class MainForm : Form
     private void RefreshList()
     {
         var page = _tabs.SelectedTab;
+        var pinned = _history.GetPinnedOrdered();
+        var postponed = _history.GetPostponedOrdered();
+        // One item more than a page is read, to tell whether there is a next page.
+        var recent = page.Name == "Recent" ? _history.GetNewestFirst(_recentShown + 1) : new();
         var items = page.Name switch
         {
-            "Pinned" => _history.GetPinnedOrdered(),
-            "Postponed" => _history.GetPostponedOrdered(),
-            _ => _history.GetNewestFirst(_recentShown)
+            "Pinned" => pinned,
+            "Postponed" => postponed,
+            _ => recent.Take(_recentShown).ToList()
         };
 
         var list = new FlowLayoutPanel
@@ -132,8 +136,7 @@ public sealed class MainForm : Form
         _toolTip.RemoveAll();
         foreach (var item in items)
             list.Controls.Add(Row(item, page.Name));
-        // One more item than shown means there is a next page.
-        if (page.Name == "Recent" && _history.GetNewestFirst(_recentShown + 1).Count > _recentShown)
+        if (recent.Count > _recentShown)
         {
             var next = new Button { Text = Loc.T("list.showNext100"), AutoSize = true };
             next.Click += (_, _) =>
@@ -148,8 +151,8 @@ public sealed class MainForm : Form
         page.Controls.Add(list);
         _countsLabel.Text = string.Join("   ",
             Loc.T("list.countHistory", _history.Count, _history.MaxItems),
-            Loc.T("list.countPinned", _history.GetPinnedOrdered().Count),
-            Loc.T("list.countPostponed", _history.GetPostponedOrdered().Count));
+            Loc.T("list.countPinned", pinned.Count),
+            Loc.T("list.countPostponed", postponed.Count));
     }
 
     private Control Row(ClipItem item, string tab)
