@@ -98,9 +98,10 @@ public sealed class ClipboardHistoryManager
 
     private static IEnumerable<string> SafeReadAllLines(string path)
     {
-        // A missing or unreadable file loads as empty instead of stopping startup.
+        // A file removed since the File.Exists check loads as empty. Any other read failure stops
+        // startup, so a file that is there but can't be read now is never overwritten as empty.
         try { return File.ReadAllLines(path, System.Text.Encoding.UTF8); }
-        catch { return Array.Empty<string>(); }
+        catch (FileNotFoundException) { return Array.Empty<string>(); }
     }
 
     private static string? ExtractId(string pinnedLine)

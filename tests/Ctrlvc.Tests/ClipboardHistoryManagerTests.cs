@@ -65,7 +65,7 @@ public sealed class ClipboardHistoryManagerTests
     }
 
     [Fact]
-    public void Pin_order_postponed_items_and_multiline_texts_survive_a_restart_and_a_corrupt_line_is_dropped()
+    public void Pin_order_postponed_items_and_multiline_texts_survive_a_restart_a_corrupt_line_is_dropped_and_an_unreadable_file_stops_the_load()
     {
         var history = Open();
         foreach (var text in new[] { "one", "two\nlines", "three" })
@@ -76,6 +76,8 @@ public sealed class ClipboardHistoryManagerTests
         history.MovePinnedUp(history.GetNewest()!.Id);
         history.SetPostponed(history.GetPinnedOrdered()[0].Id, true);
         File.AppendAllText(Path.Combine(_dir, "history.txt"), "[0000000099]|TEXT|not base64!\n");
+        using (File.Open(Path.Combine(_dir, "history.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.Throws<IOException>(() => Open());
 
         var reloaded = Open();
         Assert.Equal(3, reloaded.Count);
