@@ -121,9 +121,9 @@ public sealed class SettingsForm : Form
         contactCopy.Click += (_, _) => CopyToClipboardWithNotice(ContactEmail, Loc.T("settings.emailCopiedNotice"));
         panel.Controls.Add(contactCopy);
         panel.Controls.Add(new Label { AutoSize = true, Text = Loc.T("settings.donate", PayPalEmail) });
-        var copyBtn = new LinkLabel { AutoSize = true, Text = Loc.T("settings.copyPayPalEmail") };
-        copyBtn.Click += (_, _) => CopyToClipboardWithNotice(PayPalEmail, Loc.T("settings.paypalCopiedNotice"));
-        panel.Controls.Add(copyBtn);
+        var payPalCopy = new LinkLabel { AutoSize = true, Text = Loc.T("settings.copyPayPalEmail") };
+        payPalCopy.Click += (_, _) => CopyToClipboardWithNotice(PayPalEmail, Loc.T("settings.paypalCopiedNotice"));
+        panel.Controls.Add(payPalCopy);
 
         panel.Controls.Add(Spacer());
 
