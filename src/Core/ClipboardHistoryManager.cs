@@ -88,7 +88,7 @@ public sealed class ClipboardHistoryManager
             }
         }
 
-        // Sort oldest -> newest by numeric ts
+        // Sort oldest -> newest by numeric id
         _items.Sort((a, b) => a.IdAsLong.CompareTo(b.IdAsLong));
 
         // Drop pinned ids that don't exist anymore
@@ -104,10 +104,10 @@ public sealed class ClipboardHistoryManager
         catch (FileNotFoundException) { return Array.Empty<string>(); }
     }
 
-    private static string? ExtractId(string pinnedLine)
+    private static string? ExtractId(string line)
     {
         // "[0000000123]"
-        var s = pinnedLine.Trim();
+        var s = line.Trim();
         if (!s.StartsWith('[') || !s.EndsWith(']')) return null;
         var inner = s[1..^1];
         // This matches the width written by NextId's "D10" format. Any other length is treated as
@@ -116,7 +116,7 @@ public sealed class ClipboardHistoryManager
         return inner;
     }
 
-    /// <summary>Line format: [ts]|TYPE|payload</summary>
+    /// <summary>Line format: [id]|TYPE|payload</summary>
     private ClipItem? ParseLine(string line)
     {
         try
@@ -129,8 +129,8 @@ public sealed class ClipboardHistoryManager
             var closeIdx = s.IndexOf(']');
             if (closeIdx < 0) return null;
 
-            var tsText = s.Substring(1, closeIdx - 1);
-            if (tsText.Length != 10 || !tsText.All(char.IsDigit)) return null;
+            var idText = s.Substring(1, closeIdx - 1);
+            if (idText.Length != 10 || !idText.All(char.IsDigit)) return null;
 
             var rest = s.Substring(closeIdx + 1);
             if (!rest.StartsWith('|')) return null;
@@ -145,7 +145,7 @@ public sealed class ClipboardHistoryManager
 
             return new ClipItem
             {
-                Id = tsText,
+                Id = idText,
                 Type = ClipType.Text,
                 Payload = TextCodec.Decode(payloadEnc)
             };
